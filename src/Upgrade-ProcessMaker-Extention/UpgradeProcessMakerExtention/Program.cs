@@ -51,7 +51,7 @@ namespace UpgradeProcessMakerExtention
             {
                 var dynaForms = CreateConnectionString().Query("SELECT\t*\nFROM\tdynaform\nWHERE\tDYN_TYPE = 'xmlform'");
                 var xmlFormsPath =
-                    Path.Combine(ConfigurationManager.AppSettings["ProcessMakerRoot"], @"htdocs\shared\sites\workflow\xmlForms");
+                    Path.Combine(ConfigurationManager.AppSettings["ProcessMakerRoot"], "htdocs", "shared", "sites", "workflow", "xmlForms");
 
                 foreach (var dynaForm in dynaForms)
                 {
