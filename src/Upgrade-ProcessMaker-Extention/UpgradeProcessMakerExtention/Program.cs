@@ -49,7 +49,7 @@ namespace UpgradeProcessMakerExtention
         {
             try
             {
-                var dynaForms = CreateConnectionString().Query("SELECT\t*\nFROM\tdynaform\nWHERE\tDYN_TYPE = 'xmlform'");
+                var dynaForms = CreateConnection().Query("SELECT\t*\nFROM\tdynaform\nWHERE\tDYN_TYPE = 'xmlform'");
                 var xmlFormsPath =
                     Path.Combine(ConfigurationManager.AppSettings["ProcessMakerRoot"], "htdocs", "shared", "sites", "workflow", "xmlForms");
 
@@ -80,7 +80,7 @@ namespace UpgradeProcessMakerExtention
             }
         }
 
-        private static IDbConnection CreateConnectionString()
+        private static IDbConnection CreateConnection()
         {
             var connectionString = ConfigurationManager.AppSettings["ConnectionString"];
             var server = ConfigurationManager.AppSettings["Server"];
