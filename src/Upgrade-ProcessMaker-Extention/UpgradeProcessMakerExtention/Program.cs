@@ -62,7 +62,7 @@ namespace UpgradeProcessMakerExtention
                     }
 
                     var xmlFile =
-                        Path.Combine(processUidPath, (string.Format("{0}.xml", dynaForm.DYN_UID)));
+                        Path.Combine(processUidPath, string.Format("{0}.xml", dynaForm.DYN_UID));
                     if (!File.Exists(xmlFile))
                     {
                         File.WriteAllText(xmlFile,
@@ -95,8 +95,7 @@ namespace UpgradeProcessMakerExtention
                     string.IsNullOrEmpty(port) ? string.Empty : string.Format("Port={0};", port), database, uid, pwd);
             }
 
-            var connection = new MySqlConnection(connectionString);
-            return connection;
+            return new MySqlConnection(connectionString);
         }
 
         private static int GetOperation()
